@@ -1,6 +1,8 @@
 namespace TEC3700;
 
 using System;
+using System.IO;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Threading;
 
@@ -79,6 +81,43 @@ public partial class Command: System.IDisposable {
             this.trd.IsBackground = true;
             this.trd.Start();
         }
+    }
+
+    /// <summary>
+    /// Erases the device, then writes the file to it in 256-byte blocks at rising addresses, each
+    /// block prefixed by its 4-byte address (high byte first).
+    /// </summary>
+    private unsafe void ThreadEraseAll()
+    {
+        this.threadActive = true;
+        string status = "No device found.";
+        if (this.openCom())
+        {
+            byte[] file = File.ReadAllBytes(this.fileName);
+            int blocks = (file.Length + 255) / 256;
+            byte *block = stackalloc byte[260];
+            this.mainForm.Invoke(new Action(() =>
+            {
+                this.progressBar.Value = 0;
+                this.progressBar.Maximum = blocks;
+            }));
+            this.protocole.send((byte)'E', null, 0);
+            for (int address = 0; address < file.Length; address += 256)
+            {
+                int size = Math.Min(256, file.Length - address);
+                block[0] = (byte)(address >> 24);
+                block[1] = (byte)(address >> 16);
+                block[2] = (byte)(address >> 8);
+                block[3] = (byte)address;
+                Marshal.Copy(file, address, (IntPtr)(block + 4), size);
+                this.protocole.send((byte)'W', block, size + 4);
+                this.mainForm.Invoke(new Action(this.progressBar.PerformStep));
+            }
+            this.closeCom();
+            status = "Update done.";
+        }
+        this.mainForm.Invoke(new Action(() => this.L_Info.Text = status));
+        this.threadActive = false;
     }
 
     public void Dispose()

@@ -29,6 +29,12 @@ public partial class MainForm: System.Windows.Forms.Form
     private unsafe sbyte *numCom;
 
     private int baudRate;
+
+    public MainForm()
+    {
+        this.InitializeComponent();
+        this.command = new Command(this, this.PB_Firm, this.updateText);
+    }
     
     protected override void Dispose(bool disposing)
     {
@@ -103,5 +109,20 @@ public partial class MainForm: System.Windows.Forms.Form
     private void MainForm_Load(object sender, System.EventArgs e)
     {
         this.B_Download.Select();
+    }
+
+    private void B_Download_Click(object sender, System.EventArgs e)
+    {
+        if (!this.command.TestUSBComm())
+        {
+            this.updateText.Text = "No device found.";
+            return;
+        }
+        OpenFileDialog dialog = new OpenFileDialog();
+        if (dialog.ShowDialog() == DialogResult.OK)
+        {
+            this.command.fileName = dialog.FileName;
+            this.command.eraseAll();
+        }
     }
 }

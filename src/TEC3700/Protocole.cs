@@ -39,6 +39,30 @@ public class Protocole: USBComm, System.IDisposable
     public unsafe sbyte *data;
     private sbyte state;
 
+    /// <summary>
+    /// Sends one frame: 0x02, the command, the data size (high byte first), the data, then the low
+    /// byte of the sum of the command, the two size bytes and the data.
+    /// </summary>
+    public unsafe int send(byte cmd, byte *buffer, int size)
+    {
+        byte[] frame = new byte[size + 5];
+        int sum = cmd + (size >> 8 & 0xFF) + (size & 0xFF);
+        frame[0] = 0x02;
+        frame[1] = cmd;
+        frame[2] = (byte)(size >> 8);
+        frame[3] = (byte)size;
+        for (int i = 0; i < size; i++)
+        {
+            frame[4 + i] = buffer[i];
+            sum += buffer[i];
+        }
+        frame[4 + size] = (byte)sum;
+        fixed (byte *ptr = frame)
+        {
+            return this.write(ptr, (uint)frame.Length, null);
+        }
+    }
+
     public new void Dispose()
     {
         GC.SuppressFinalize(this);

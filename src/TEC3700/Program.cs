@@ -1,0 +1,13 @@
+namespace TEC3700;
+
+using System;
+using System.Windows.Forms;
+
+public static class Program
+{
+    [STAThread]
+    public static void Main()
+    {
+        Application.Run(new MainForm());
+    }
+}
