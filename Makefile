@@ -18,8 +18,8 @@ tec3700:
 esp301: $(KERNEL32)
 	dotnet build stubs/Controller
 	mkdir -p run/esp301
-	cd run/esp301; socat pty,raw,echo=0,link=COM1 pty,raw,echo=0,link=controller & sleep 1; \
-	  LD_PRELOAD=$(KERNEL32) mono ../../stubs/Controller/bin/Debug/net48/Controller.exe controller image.bin & \
-	  $(XVFB) env LD_PRELOAD=$(KERNEL32) mono ../../src/ESP301/bin/Debug/net48/ESP301.exe; kill %1 %2
+	cd run/esp301; socat pty,raw,echo=0,link=COM1 pty,raw,echo=0,link=controller & socat=$$!; sleep 1; \
+	  LD_PRELOAD=$(KERNEL32) mono ../../stubs/Controller/bin/Debug/net48/Controller.exe controller image.bin & controller=$$!; \
+	  $(XVFB) env LD_PRELOAD=$(KERNEL32) mono ../../src/ESP301/bin/Debug/net48/ESP301.exe; kill $$socat $$controller
 
 .PHONY: test tec3700 esp301
