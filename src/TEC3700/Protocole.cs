@@ -46,11 +46,11 @@ public class Protocole: USBComm, System.IDisposable
     public unsafe int send(byte cmd, byte *buffer, int size)
     {
         byte[] frame = new byte[size + 5];
-        int sum = cmd + (size >> 8 & 0xFF) + (size & 0xFF);
         frame[0] = 0x02;
         frame[1] = cmd;
         frame[2] = (byte)(size >> 8);
         frame[3] = (byte)size;
+        int sum = frame[1] + frame[2] + frame[3];
         for (int i = 0; i < size; i++)
         {
             frame[4 + i] = buffer[i];
