@@ -26,6 +26,7 @@ static const struct { uint32_t rate; speed_t speed; } speeds[] = {
 	{9600, B9600}, {19200, B19200}, {38400, B38400}, {57600, B57600},
 	{115200, B115200}, {230400, B230400}, {460800, B460800}, {921600, B921600},
 };
+static const tcflag_t sizes[] = {CS5, CS6, CS7, CS8};
 static int readTimeout[1024];
 
 void *CreateFileA(const char *name, uint32_t access, uint32_t share, void *security,
@@ -39,14 +40,14 @@ int GetCommState(void *h, DCB *dcb) {
 	dcb->BaudRate = 0;
 	for (unsigned i = 0; i < sizeof speeds / sizeof *speeds; i++)
 		if (speeds[i].speed == cfgetospeed(&t)) dcb->BaudRate = speeds[i].rate;
-	dcb->ByteSize = 5 + ((t.c_cflag & CSIZE) == CS8 ? 3 : (t.c_cflag & CSIZE) == CS7 ? 2 : (t.c_cflag & CSIZE) == CS6);
+	for (unsigned i = 0; i < 4; i++)
+		if (sizes[i] == (t.c_cflag & CSIZE)) dcb->ByteSize = 5 + i;
 	dcb->Parity = t.c_cflag & PARENB ? (t.c_cflag & PARODD ? 1 : 2) : 0;
 	dcb->StopBits = t.c_cflag & CSTOPB ? 2 : 0;
 	return 1;
 }
 
 int SetCommState(void *h, DCB *dcb) {
-	static const tcflag_t sizes[] = {CS5, CS6, CS7, CS8};
 	struct termios t;
 	unsigned i = 0;
 	while (i < sizeof speeds / sizeof *speeds && speeds[i].rate != dcb->BaudRate) i++;
