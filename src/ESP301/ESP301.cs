@@ -173,9 +173,9 @@ namespace ESP301 {
 				// Step 2 is sent only if step 1 went out.
 				if(ret==true) {
 					protocole.changeBaudRate(2, 115200);
-					protocole.gq();
 					ret=true;
 				}
+				protocole.gq();
 			} else {
 				protocole.gq();
 				ret=false;
@@ -423,6 +423,7 @@ namespace ESP301 {
 			anum[comBox.SelectedItem.ToString().Length]=0;
 
 			command.changeComPort(anum);
+			Module1.delete(anum);
 		}
 
 	} // FIN FORM PRINCIPAL

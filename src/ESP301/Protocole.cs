@@ -57,5 +57,11 @@ namespace ESP301 {
 				}
 			}
 		}
+
+		// -----------------------------------------------------------------------
+		protected new unsafe void Finalize() {
+			Module1.delete(data);
+			base.Finalize();
+		}
 	} // FIN CLASSE PROTOCOLE
 }

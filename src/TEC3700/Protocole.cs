@@ -63,8 +63,10 @@ public class Protocole: USBComm, System.IDisposable
         }
     }
 
-    public new void Dispose()
+    public new unsafe void Dispose()
     {
+        Marshal.FreeHGlobal((IntPtr)this.data);
+        base.Dispose();
         GC.SuppressFinalize(this);
     }
 }

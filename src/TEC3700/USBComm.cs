@@ -50,13 +50,15 @@ public class USBComm: System.IDisposable{
             IntPtr pData = (IntPtr)data;
 
             // The count is cast to Int32, so a value above Int32.MaxValue turns negative.
-            // lpNumberOfBytesWritten is never filled.
             ret = m_USB.WriteBinary(m_pDeviceKey, pData, (Int32)nNumberOfBytesToWrite);
         }
+        if(lpNumberOfBytesWritten != null)
+            *lpNumberOfBytesWritten = (UInt32)ret;
         return ret;
     }
 
     public void Dispose(){
+        m_USB.CloseDevices();
         GC.SuppressFinalize(this);
     }
 }

@@ -23,6 +23,11 @@ public class USB
         return this.devices.Count > 0;
     }
 
+    public void CloseDevices()
+    {
+        this.devices.Clear();
+    }
+
     public Hashtable GetDeviceTable()
     {
         return this.devices;
