@@ -48,7 +48,7 @@ namespace ESP301 {
 			Module1.SetCommTimeouts(hCom, lpCommTimeouts);
 		}
 		
-		public void gp() {
+		public void Dispose() {
 			// The finalizer is suppressed before Finalize runs, so cleanup happens once, now, and
 			// not again on the GC thread. The object must not be used afterwards.
 			GC.SuppressFinalize(this);
@@ -70,7 +70,7 @@ namespace ESP301 {
 		// -----------------------------------------------------------------------
 		public unsafe Protocole(sbyte *ComPort, int BaudRate) : base(ComPort, BaudRate) {
 			try {
-				// 16384-byte receive buffer. If anything below throws, gp releases what the base
+				// 16384-byte receive buffer. If anything below throws, base.Dispose releases what the base
 				// constructor opened and the exception is rethrown.
 				data         =(sbyte *)Module1.@new(16384);
 
@@ -80,12 +80,12 @@ namespace ESP301 {
 				dataSize    =0;
 				state       =0;
 			} catch {
-				gp();
+				base.Dispose();
 				throw;
 			}
 		}
 		
-		public void gq() {
+		public new void Dispose() {
 			GC.SuppressFinalize(this);
 			Finalize();
 		}
@@ -153,11 +153,11 @@ namespace ESP301 {
 			if(protocole.error==false) {
 				protocole.timeOut(1);
 				protocole.changeBaudRate(1, 115200);
-				protocole.gq();
+				protocole.Dispose();
 
 				ret=true;
 			} else {
-				protocole.gq();
+				protocole.Dispose();
 				ret=false;
 			}
 
@@ -175,9 +175,9 @@ namespace ESP301 {
 					protocole.changeBaudRate(2, 115200);
 					ret=true;
 				}
-				protocole.gq();
+				protocole.Dispose();
 			} else {
-				protocole.gq();
+				protocole.Dispose();
 				ret=false;
 			}
 
@@ -196,7 +196,7 @@ namespace ESP301 {
 			if(protocole.error==false) {
 				protocole.timeOut(1);
 			} else {
-				protocole.gq();
+				protocole.Dispose();
 				ret=false;
 			}
 
@@ -207,7 +207,7 @@ namespace ESP301 {
 		bool closeCom() {
 			Protocole protocole=this.protocole;
 			
-			if(protocole!=null) protocole.gq();
+			if(protocole!=null) protocole.Dispose();
 
 			return(true);
 		}
@@ -224,7 +224,7 @@ namespace ESP301 {
 		}
 		
 		// ---------------------------------------------------------------------
-		public void gr() {
+		public void Dispose() {
 			GC.SuppressFinalize(this);
 			Finalize();
 		}
@@ -263,7 +263,7 @@ namespace ESP301 {
 
 			// While a worker thread is active, nothing is released, including the base form.
 			if(command.threadActive==false) {
-				command.gr();
+				command.Dispose();
 
 				if(disposing) {
 					if(components!=null) {
