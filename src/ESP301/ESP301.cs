@@ -139,7 +139,7 @@ namespace ESP301 {
 		}
 
 		// ----------
-		public void changeBaudRate2(int BaudRate) {
+		public void setBaudRate(int BaudRate) {
 			this.BaudRate=BaudRate;
 		}
 
@@ -409,7 +409,7 @@ namespace ESP301 {
 
 		// ---------------------------------------------------------------------
 		private void wireBox_SelectedIndexChanged(object sender, EventArgs e) {
-			if(wireBox.SelectedIndex==0) command.changeBaudRate2(19200);else command.changeBaudRate2(921600);
+			if(wireBox.SelectedIndex==0) command.setBaudRate(19200);else command.setBaudRate(921600);
 		}
 		
 		// ---------------------------------------------------------------------
