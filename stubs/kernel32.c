@@ -1,4 +1,4 @@
-/* Stand-in for the Windows serial calls (kernel32.dll) that ESP301's Module1 imports, over POSIX.
+/* Stand-in for the Windows serial calls (kernel32.dll) that ESP301's NativeMethods imports, over POSIX.
    Mono looks for kernel32.dll's functions in its own process, so preloading this library into
    mono (LD_PRELOAD) plugs it in. A port name is a path relative to the working directory. */
 #include <fcntl.h>

@@ -63,7 +63,7 @@ namespace ESP301 {
 
 		// ---------------------------------------------------------------------
 		protected unsafe void Finalize() {
-			Module1.delete(comPort);
+			NativeMethods.delete(comPort);
 		}
 	} // FIN CLASSE COMMAND
 }

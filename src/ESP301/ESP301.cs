@@ -24,7 +24,7 @@ namespace ESP301 {
 			int         res=0;
 			void       *com=hCom;
 
-			if(com!=(void *)-1) res=Module1.ReadFile(com, data, nNumberOfBytesToRead, lpNumberOfBytesRead, 0);
+			if(com!=(void *)-1) res=NativeMethods.ReadFile(com, data, nNumberOfBytesToRead, lpNumberOfBytesRead, 0);
 			return res;
 		}
 
@@ -33,7 +33,7 @@ namespace ESP301 {
 			int         res=0;
 			void       *com=hCom;
 
-			if(com!=(void *)-1) res=Module1.WriteFile(com, data, nNumberOfBytesToWrite, lpNumberOfBytesWritten, 0);
+			if(com!=(void *)-1) res=NativeMethods.WriteFile(com, data, nNumberOfBytesToWrite, lpNumberOfBytesWritten, 0);
 			return res;
 		}
 
@@ -45,7 +45,7 @@ namespace ESP301 {
 			lpCommTimeouts->ReadTotalTimeoutMultiplier =0;
 			lpCommTimeouts->ReadTotalTimeoutConstant   =(uint)val;
 
-			Module1.SetCommTimeouts(hCom, lpCommTimeouts);
+			NativeMethods.SetCommTimeouts(hCom, lpCommTimeouts);
 		}
 		
 		public void Dispose() {
@@ -72,7 +72,7 @@ namespace ESP301 {
 			try {
 				// 16384-byte receive buffer. If anything below throws, base.Dispose releases what the base
 				// constructor opened and the exception is rethrown.
-				data         =(sbyte *)Module1.@new(16384);
+				data         =(sbyte *)NativeMethods.@new(16384);
 
 				purge();
 				commandReady=false;
@@ -119,9 +119,9 @@ namespace ESP301 {
 		public unsafe Command(sbyte *ComPort, int BaudRate, System.Windows.Forms.Form mainForm, ProgressBar pb, RichTextBox linf) {
 			// Keeps a private 64-byte copy of the port name, so the caller's buffer need not
 			// outlive this object. Names must fit in 63 characters plus the terminator.
-			comPort       =(sbyte*)Module1.@new(64);
+			comPort       =(sbyte*)NativeMethods.@new(64);
 
-			Module1.strcpy_s(comPort, 64, ComPort);
+			NativeMethods.strcpy_s(comPort, 64, ComPort);
 
 			this.BaudRate =BaudRate;
 			progressBar   =pb;
@@ -135,7 +135,7 @@ namespace ESP301 {
 
 		// ----------
 		public unsafe void changeComPort(sbyte *ComPort) {
-			Module1.strcpy_s(comPort, 64, ComPort);
+			NativeMethods.strcpy_s(comPort, 64, ComPort);
 		}
 
 		// ----------
@@ -414,7 +414,7 @@ namespace ESP301 {
 		
 		// ---------------------------------------------------------------------
 		private unsafe void comBox_SelectedIndexChanged(object sender, EventArgs e) {
-			sbyte  *anum=(sbyte*)Module1.malloc(64);
+			sbyte  *anum=(sbyte*)NativeMethods.malloc(64);
 			int       i;
 
 			// Each character is narrowed to sbyte, so port names must be ASCII. The terminator
@@ -423,7 +423,7 @@ namespace ESP301 {
 			anum[comBox.SelectedItem.ToString().Length]=0;
 
 			command.changeComPort(anum);
-			Module1.delete(anum);
+			NativeMethods.delete(anum);
 		}
 
 	} // FIN FORM PRINCIPAL

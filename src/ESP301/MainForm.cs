@@ -6,8 +6,8 @@ namespace ESP301 {
 	public partial class MainForm {
 		// ---------------------------------------------------------------------
 		public unsafe MainForm() {
-			numCom   =(sbyte*)Module1.malloc(64);
-			fixed(byte *com=Encoding.ASCII.GetBytes("COM1\0")) Module1.strcpy_s(numCom, 64, (sbyte*)com);
+			numCom   =(sbyte*)NativeMethods.malloc(64);
+			fixed(byte *com=Encoding.ASCII.GetBytes("COM1\0")) NativeMethods.strcpy_s(numCom, 64, (sbyte*)com);
 			baudRate =19200;
 
 			InitializeComponent();

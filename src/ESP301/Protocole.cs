@@ -60,7 +60,7 @@ namespace ESP301 {
 
 		// -----------------------------------------------------------------------
 		protected new unsafe void Finalize() {
-			Module1.delete(data);
+			NativeMethods.delete(data);
 			base.Finalize();
 		}
 	} // FIN CLASSE PROTOCOLE

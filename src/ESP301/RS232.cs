@@ -4,29 +4,29 @@ namespace ESP301 {
 	public partial class RS232 {
 		// ---------------------------------------------------------------------
 		public unsafe RS232(sbyte *ComPort, int BaudRate) {
-			dcb            =(_DCB *)Module1.@new(sizeof(_DCB));
-			lpCommTimeouts =(_COMMTIMEOUTS *)Module1.@new(sizeof(_COMMTIMEOUTS));
+			dcb            =(_DCB *)NativeMethods.@new(sizeof(_DCB));
+			lpCommTimeouts =(_COMMTIMEOUTS *)NativeMethods.@new(sizeof(_COMMTIMEOUTS));
 			pcCommPort     =ComPort;
 			dcb->DCBlength =(uint)sizeof(_DCB);
 
 			// GENERIC_READ|GENERIC_WRITE, not shared, OPEN_EXISTING.
-			hCom           =Module1.CreateFileA(pcCommPort, 0xC0000000, 0, null, 3, 0, null);
-			error          =hCom==(void *)-1 || Module1.GetCommState(hCom, dcb)==0;
+			hCom           =NativeMethods.CreateFileA(pcCommPort, 0xC0000000, 0, null, 3, 0, null);
+			error          =hCom==(void *)-1 || NativeMethods.GetCommState(hCom, dcb)==0;
 
 			if(error==false) {
 				dcb->BaudRate =(uint)BaudRate;
 				dcb->ByteSize =8;
 				dcb->Parity   =0;	// NOPARITY
 				dcb->StopBits =0;	// ONESTOPBIT
-				error         =Module1.SetCommState(hCom, dcb)==0;
+				error         =NativeMethods.SetCommState(hCom, dcb)==0;
 			}
 		}
 
 		// ---------------------------------------------------------------------
 		protected unsafe void Finalize() {
-			if(hCom!=(void *)-1) Module1.CloseHandle(hCom);
-			Module1.delete(dcb);
-			Module1.delete(lpCommTimeouts);
+			if(hCom!=(void *)-1) NativeMethods.CloseHandle(hCom);
+			NativeMethods.delete(dcb);
+			NativeMethods.delete(lpCommTimeouts);
 		}
 
 		// ---------------------------------------------------------------------
@@ -34,7 +34,7 @@ namespace ESP301 {
 		// in both directions. Protocole's constructor then sets its receive state
 		// back to its start.
 		public unsafe void purge() {
-			Module1.PurgeComm(hCom, 0x0F);
+			NativeMethods.PurgeComm(hCom, 0x0F);
 		}
 	} // FIN CLASSE RS232
 }

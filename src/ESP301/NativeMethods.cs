@@ -32,10 +32,9 @@ namespace ESP301 {
 	}
 
 	// ---------------------------------------------------------------------
-	// The native calls of the original module: Windows' serial calls and the
-	// C runtime's memory calls.
+	// Windows' serial calls and the C runtime's memory calls.
 	// ---------------------------------------------------------------------
-	public static unsafe class Module1 {
+	public static unsafe class NativeMethods {
 		[DllImport("kernel32.dll")] public static extern void* CreateFileA(sbyte *lpFileName, uint dwDesiredAccess, uint dwShareMode, void *lpSecurityAttributes, uint dwCreationDisposition, uint dwFlagsAndAttributes, void *hTemplateFile);
 		[DllImport("kernel32.dll")] public static extern int   GetCommState(void *hFile, _DCB *lpDCB);
 		[DllImport("kernel32.dll")] public static extern int   SetCommState(void *hFile, _DCB *lpDCB);
